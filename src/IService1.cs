@@ -1,4 +1,3 @@
-using TORRELIA.ServiceReference1;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Asn1.Ocsp;
 using System;

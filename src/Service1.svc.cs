@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
@@ -17,12 +19,12 @@ namespace TORRELIA
         public Message OTPGeneration(OTPGenerationReq Req1)
         {
             #region Code When Encrption Happen
-            string uII = "https://apimuat.gateway.example/ALNOREX_BANCA/torrelia_OTPGenBackend";
-            string MSHDFC = "https://apimuat.gateway.example/ALNOREX_BANCA/Oauth";
+            string uII = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_OTPGenBackend";
+            string MSHDFC = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
 
 
             APIRequest Obj = new APIRequest();
-            string pfxFilePath = @"C:\Certificates\gateway_client.pfx";
+            string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
             // Step 1: Serialize the request body
             string RequestBody = new JavaScriptSerializer().Serialize(Req1);
 
@@ -37,7 +39,7 @@ namespace TORRELIA
             // Step 4: Encrypt the payload with the generated key
             string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, EncirptedString);
             //======================================Encrypt with publick key======================================
-            string publicKeyPEM = "-----BEGIN PUBLIC KEY-----\r\nMIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAtUlK8MdCzJb5ROqmfW6B\r\n/KnXsAhWaHM8JNV3XmY0yyzZw4QsQKaqGoAvujKSwQeS1Uq+uJGcRXvmoWrMlqWA\r\ncLeGxswGCCVptS/gu2JP/hQ+r3bo7Xv9Jb4KdVQN7IGJUt9BZ4lb9tWRjgseSTNx\r\nsicFUpVj68Xw+ZWYZXdhARm3TtkhYmNKuMstVe9rA7dTQdAj9D/MJFZ7r+axC9n0\r\nuj6M6I2QdS5EoV+Bvoerb669duen6dvgFBRJSp93dO0WpotJT+z9oeCbJEUIxgK/\r\nTd/mjUWgD0+DbR8KIkZ9OLCB2rFXH0UzkLCEpooWeGW7ZA8nmsU7/eQrPBcx3EdU\r\nxwIDAQAB\r\n-----END PUBLIC KEY-----";
+            string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
             string dateTime = DateTime.Now.ToString("yyyyMMddHHmmssffff");
             string guid = Guid.NewGuid().ToString("N"); // UUID without hyphens
@@ -69,7 +71,7 @@ namespace TORRELIA
             if (Res11.Status == "SUCCESS")
             {
                 string enckeyGenByAlnorex = Res11.GWSymmetricKeyEncryptedValue;
-                string pass = "PFX_PASSWORD_PLACEHOLDER";
+                string pass = ConfigurationManager.AppSettings["ClientCertificatePassword"];
                 string decryptedKey = DecryptionHelper.DecryptSymmetricKey(enckeyGenByAlnorex, pfxFilePath, pass);
 
                 string JWEString = Res11.ResponseSignatureEncryptedValue;
@@ -96,7 +98,7 @@ namespace TORRELIA
                 string encodedPayload = parts[1];
                 string signature = parts[2];
 
-                string publicKeyPEMVer = "-----BEGIN PUBLIC KEY-----\r\nMIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAtUlK8MdCzJb5ROqmfW6B\r\n/KnXsAhWaHM8JNV3XmY0yyzZw4QsQKaqGoAvujKSwQeS1Uq+uJGcRXvmoWrMlqWA\r\ncLeGxswGCCVptS/gu2JP/hQ+r3bo7Xv9Jb4KdVQN7IGJUt9BZ4lb9tWRjgseSTNx\r\nsicFUpVj68Xw+ZWYZXdhARm3TtkhYmNKuMstVe9rA7dTQdAj9D/MJFZ7r+axC9n0\r\nuj6M6I2QdS5EoV+Bvoerb669duen6dvgFBRJSp93dO0WpotJT+z9oeCbJEUIxgK/\r\nTd/mjUWgD0+DbR8KIkZ9OLCB2rFXH0UzkLCEpooWeGW7ZA8nmsU7/eQrPBcx3EdU\r\nxwIDAQAB\r\n-----END PUBLIC KEY-----";
+                string publicKeyPEMVer = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
                 bool isSignatureVerified = JWSVerifier.VerifyJWSSignature(encodedHeader, encodedPayload, signature, publicKeyPEMVer);
 
@@ -116,6 +118,7 @@ namespace TORRELIA
 
             #region CODE FOR Error response
             OTPGenRes OTR = new OTPGenRes();
+            OTR.responseString = new ResponseString1();
             OTR.responseString.errorMsg = Res11.Status;
             string Errjson = new JavaScriptSerializer().Serialize(OTR);
             Message Err1 = WebOperationContext.Current.CreateTextResponse(Errjson, "application/json; charset=utf-8", Encoding.UTF8);
@@ -126,12 +129,12 @@ namespace TORRELIA
         public Message OTPValidation(OTPValidation Req1) 
         {
             #region Code When Encrption Happen
-            string uII = "https://apimuat.gateway.example/ALNOREX_BANCA/torrelia_OTPValBackend";
-            string MSHDFC = "https://apimuat.gateway.example/ALNOREX_BANCA/Oauth";
+            string uII = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_OTPValBackend";
+            string MSHDFC = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
 
 
             APIRequest Obj = new APIRequest();
-            string pfxFilePath = @"C:\Certificates\gateway_client.pfx";
+            string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
             // Step 1: Serialize the request body
             string RequestBody = new JavaScriptSerializer().Serialize(Req1);
 
@@ -146,7 +149,7 @@ namespace TORRELIA
             // Step 4: Encrypt the payload with the generated key
             string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, EncirptedString);
             //======================================Encrypt with publick key======================================
-            string publicKeyPEM = "-----BEGIN PUBLIC KEY-----\r\nMIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAtUlK8MdCzJb5ROqmfW6B\r\n/KnXsAhWaHM8JNV3XmY0yyzZw4QsQKaqGoAvujKSwQeS1Uq+uJGcRXvmoWrMlqWA\r\ncLeGxswGCCVptS/gu2JP/hQ+r3bo7Xv9Jb4KdVQN7IGJUt9BZ4lb9tWRjgseSTNx\r\nsicFUpVj68Xw+ZWYZXdhARm3TtkhYmNKuMstVe9rA7dTQdAj9D/MJFZ7r+axC9n0\r\nuj6M6I2QdS5EoV+Bvoerb669duen6dvgFBRJSp93dO0WpotJT+z9oeCbJEUIxgK/\r\nTd/mjUWgD0+DbR8KIkZ9OLCB2rFXH0UzkLCEpooWeGW7ZA8nmsU7/eQrPBcx3EdU\r\nxwIDAQAB\r\n-----END PUBLIC KEY-----";
+            string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
             string dateTime = DateTime.Now.ToString("yyyyMMddHHmmssffff");
             string guid = Guid.NewGuid().ToString("N"); // UUID without hyphens
@@ -174,7 +177,7 @@ namespace TORRELIA
             #endregion
 
                 string enckeyGenByAlnorex = Res11.GWSymmetricKeyEncryptedValue;
-                string pass = "PFX_PASSWORD_PLACEHOLDER";
+                string pass = ConfigurationManager.AppSettings["ClientCertificatePassword"];
                 string decryptedKey = DecryptionHelper.DecryptSymmetricKey(enckeyGenByAlnorex, pfxFilePath, pass);
 
                 string JWEString = Res11.ResponseSignatureEncryptedValue;
@@ -197,7 +200,7 @@ namespace TORRELIA
                 string encodedPayload = parts[1];
                 string signature = parts[2];
 
-                string publicKeyPEMVer = "-----BEGIN PUBLIC KEY-----\r\nMIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAtUlK8MdCzJb5ROqmfW6B\r\n/KnXsAhWaHM8JNV3XmY0yyzZw4QsQKaqGoAvujKSwQeS1Uq+uJGcRXvmoWrMlqWA\r\ncLeGxswGCCVptS/gu2JP/hQ+r3bo7Xv9Jb4KdVQN7IGJUt9BZ4lb9tWRjgseSTNx\r\nsicFUpVj68Xw+ZWYZXdhARm3TtkhYmNKuMstVe9rA7dTQdAj9D/MJFZ7r+axC9n0\r\nuj6M6I2QdS5EoV+Bvoerb669duen6dvgFBRJSp93dO0WpotJT+z9oeCbJEUIxgK/\r\nTd/mjUWgD0+DbR8KIkZ9OLCB2rFXH0UzkLCEpooWeGW7ZA8nmsU7/eQrPBcx3EdU\r\nxwIDAQAB\r\n-----END PUBLIC KEY-----";
+                string publicKeyPEMVer = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
                 bool isSignatureVerified = JWSVerifier.VerifyJWSSignature(encodedHeader, encodedPayload, signature, publicKeyPEMVer);
 
@@ -220,8 +223,8 @@ namespace TORRELIA
         public Message FetchCustomerdetails(Customerinfo Req1)
         {
             #region Code When Encrption Happen
-            string uII = "https://apimuat.gateway.example/ALNOREX_BANCA/torrelia_CustomerInfoBackend";
-            string MSHDFC = "https://apimuat.gateway.example/ALNOREX_BANCA/Oauth";
+            string uII = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_CustomerInfoBackend";
+            string MSHDFC = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
 
             APIRequest Obj = new APIRequest();
 
@@ -230,7 +233,7 @@ namespace TORRELIA
             HDFCCUSTINFO = Req1.AccountServiceRequest;
             HDFCCIFNO.AccountServiceRequest = HDFCCUSTINFO;
             
-            string pfxFilePath = @"C:\Certificates\gateway_client.pfx";
+            string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
             // Step 1: Serialize the request body
             string RequestBody = new JavaScriptSerializer().Serialize(HDFCCIFNO);
 
@@ -245,7 +248,7 @@ namespace TORRELIA
             // Step 4: Encrypt the payload with the generated key
             string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, EncirptedString);
             //======================================Encrypt with publick key======================================
-            string publicKeyPEM = "-----BEGIN PUBLIC KEY-----\r\nMIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAtUlK8MdCzJb5ROqmfW6B\r\n/KnXsAhWaHM8JNV3XmY0yyzZw4QsQKaqGoAvujKSwQeS1Uq+uJGcRXvmoWrMlqWA\r\ncLeGxswGCCVptS/gu2JP/hQ+r3bo7Xv9Jb4KdVQN7IGJUt9BZ4lb9tWRjgseSTNx\r\nsicFUpVj68Xw+ZWYZXdhARm3TtkhYmNKuMstVe9rA7dTQdAj9D/MJFZ7r+axC9n0\r\nuj6M6I2QdS5EoV+Bvoerb669duen6dvgFBRJSp93dO0WpotJT+z9oeCbJEUIxgK/\r\nTd/mjUWgD0+DbR8KIkZ9OLCB2rFXH0UzkLCEpooWeGW7ZA8nmsU7/eQrPBcx3EdU\r\nxwIDAQAB\r\n-----END PUBLIC KEY-----";
+            string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
             string dateTime = DateTime.Now.ToString("yyyyMMddHHmmssffff");
             string guid = Guid.NewGuid().ToString("N"); // UUID without hyphens
@@ -274,7 +277,7 @@ namespace TORRELIA
 
             #region Code For Descrption
             string enckeyGenByAlnorex = Res11.GWSymmetricKeyEncryptedValue;
-            string pass = "PFX_PASSWORD_PLACEHOLDER";
+            string pass = ConfigurationManager.AppSettings["ClientCertificatePassword"];
             string decryptedKey = DecryptionHelper.DecryptSymmetricKey(enckeyGenByAlnorex, pfxFilePath, pass);
 
             string JWEString = Res11.ResponseSignatureEncryptedValue;
@@ -300,7 +303,7 @@ namespace TORRELIA
             string encodedHeader = parts[0];
             string encodedPayload = parts[1];
             string signature = parts[2];
-            string publicKeyPEMVer = "-----BEGIN PUBLIC KEY-----\r\nMIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAtUlK8MdCzJb5ROqmfW6B\r\n/KnXsAhWaHM8JNV3XmY0yyzZw4QsQKaqGoAvujKSwQeS1Uq+uJGcRXvmoWrMlqWA\r\ncLeGxswGCCVptS/gu2JP/hQ+r3bo7Xv9Jb4KdVQN7IGJUt9BZ4lb9tWRjgseSTNx\r\nsicFUpVj68Xw+ZWYZXdhARm3TtkhYmNKuMstVe9rA7dTQdAj9D/MJFZ7r+axC9n0\r\nuj6M6I2QdS5EoV+Bvoerb669duen6dvgFBRJSp93dO0WpotJT+z9oeCbJEUIxgK/\r\nTd/mjUWgD0+DbR8KIkZ9OLCB2rFXH0UzkLCEpooWeGW7ZA8nmsU7/eQrPBcx3EdU\r\nxwIDAQAB\r\n-----END PUBLIC KEY-----";
+            string publicKeyPEMVer = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
             bool isSignatureVerified = JWSVerifier.VerifyJWSSignature(encodedHeader, encodedPayload, signature, publicKeyPEMVer);
 

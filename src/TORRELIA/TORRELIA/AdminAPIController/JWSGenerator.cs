@@ -1,5 +1,6 @@
 using Org.BouncyCastle.OpenSsl;
 using System;
+using System.Configuration;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -38,7 +39,7 @@ namespace TORRELIA
         {
 
             // Load the certificate
-            X509Certificate2 certificate = new X509Certificate2(privateKeyPath, "<PFX_PASSWORD>",
+            X509Certificate2 certificate = new X509Certificate2(privateKeyPath, ConfigurationManager.AppSettings["ClientCertificatePassword"],
                 X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
          
