@@ -175,6 +175,10 @@ namespace TORRELIA
             Response Res11 = new Response();
             Res11 = JsonConvert.DeserializeObject<Response>(ResponseString);
             #endregion
+            if (Res11.Status != "SUCCESS")
+            {
+                return WebOperationContext.Current.CreateTextResponse(new JavaScriptSerializer().Serialize(new OTPGenRes { responseString = new ResponseString1 { errorMsg = Res11.Status } }), "application/json; charset=utf-8", Encoding.UTF8);
+            }
 
                 string enckeyGenByAlnorex = Res11.GWSymmetricKeyEncryptedValue;
                 string pass = ConfigurationManager.AppSettings["ClientCertificatePassword"];
@@ -212,6 +216,7 @@ namespace TORRELIA
                 else
                 {
                     dec = "Signature verification failed.";
+                    return WebOperationContext.Current.CreateTextResponse(dec, "application/json; charset=utf-8", Encoding.UTF8);
                 }
                 ValidationRes deSerializedJSON = new JavaScriptSerializer().Deserialize<ValidationRes>(dec);
                 deSerializedJSON.jwtToken = Res11.Idtokenjwt;
@@ -276,6 +281,10 @@ namespace TORRELIA
             #endregion
 
             #region Code For Descrption
+            if (Res11.Status != "SUCCESS")
+            {
+                return WebOperationContext.Current.CreateTextResponse(new JavaScriptSerializer().Serialize(new OTPGenRes { responseString = new ResponseString1 { errorMsg = Res11.Status } }), "application/json; charset=utf-8", Encoding.UTF8);
+            }
             string enckeyGenByAlnorex = Res11.GWSymmetricKeyEncryptedValue;
             string pass = ConfigurationManager.AppSettings["ClientCertificatePassword"];
             string decryptedKey = DecryptionHelper.DecryptSymmetricKey(enckeyGenByAlnorex, pfxFilePath, pass);

@@ -106,7 +106,7 @@ namespace TORRELIA.Tests
         }
 
         [Fact]
-        public void OtpGenerationAnswersTheErrorJsonWhenTheGatewayRefuses()
+        public void EachJobAnswersTheErrorJsonWhenTheGatewayRefuses()
         {
             service.Gateway.Stop();
             var keys = new RsaKeyPairGenerator();
@@ -124,6 +124,8 @@ namespace TORRELIA.Tests
             try
             {
                 Assert.Equal("FAILURE", (string)GenerateOtp().SelectToken("responseString.errorMsg"));
+                Assert.Equal("FAILURE", (string)ValidateOtp("1", "1").SelectToken("responseString.errorMsg"));
+                Assert.Equal("FAILURE", (string)Post("CustomerInfo", "{\"AccountServiceRequest\":{\"customerId\":\"10000001\"}}").SelectToken("responseString.errorMsg"));
             }
             finally
             {

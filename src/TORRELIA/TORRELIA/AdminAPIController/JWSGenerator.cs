@@ -40,7 +40,7 @@ namespace TORRELIA
 
             // Load the certificate
             X509Certificate2 certificate = new X509Certificate2(privateKeyPath, ConfigurationManager.AppSettings["ClientCertificatePassword"],
-                X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
 
          
 
@@ -65,6 +65,7 @@ namespace TORRELIA
             }
 
             RSAParameters rsaParams = rsaProv.ExportParameters(true);
+            certificate.Dispose();
 
             // Convert RSAParameters to RsaPrivateCrtKeyParameters
             var privateKey = new Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters(
