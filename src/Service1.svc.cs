@@ -48,7 +48,7 @@ namespace TORRELIA
 
             string RequestString = string.Empty;
             string SymetricEncryptedValue = AsymmetricEncryptionHelper.EncryptSymmetricKeyWithPublicKey(generatedKey, publicKeyPEM);
-            Obj.callApi2(MSHDFC, ref RequestString);
+            Obj.callOAuthApi(MSHDFC, ref RequestString);
             AuthRes Access_Token = new JavaScriptSerializer().Deserialize<AuthRes>(RequestString);
             Request RQ = new Request();
             RQ.RequestSignatureEncryptedValue = SignatureEncrypted;
@@ -60,7 +60,7 @@ namespace TORRELIA
 
 
             string ResponseString = string.Empty;
-            Obj.callApi1(uII, json, ref ResponseString);
+            Obj.callApi(uII, json, ref ResponseString);
 
             Response Res11 = new Response();
             Res11 = new JavaScriptSerializer().Deserialize<Response>(ResponseString);
@@ -158,7 +158,7 @@ namespace TORRELIA
 
             string RequestString = string.Empty;
             string SymetricEncryptedValue = AsymmetricEncryptionHelper.EncryptSymmetricKeyWithPublicKey(generatedKey, publicKeyPEM);
-            Obj.callApi2(MSHDFC, ref RequestString);
+            Obj.callOAuthApi(MSHDFC, ref RequestString);
             AuthRes Access_Token = new JavaScriptSerializer().Deserialize<AuthRes>(RequestString);
             Request RQ = new Request();
             RQ.RequestSignatureEncryptedValue = SignatureEncrypted;
@@ -170,7 +170,7 @@ namespace TORRELIA
 
 
             string ResponseString = string.Empty;
-            Obj.callApi1(uII, json, ref ResponseString);
+            Obj.callApi(uII, json, ref ResponseString);
 
             Response Res11 = new Response();
             Res11 = JsonConvert.DeserializeObject<Response>(ResponseString);
@@ -262,7 +262,7 @@ namespace TORRELIA
 
             string RequestString = string.Empty;
             string SymetricEncryptedValue = AsymmetricEncryptionHelper.EncryptSymmetricKeyWithPublicKey(generatedKey, publicKeyPEM);
-            Obj.callApi2(MSHDFC, ref RequestString);
+            Obj.callOAuthApi(MSHDFC, ref RequestString);
             AuthRes Access_Token = new JavaScriptSerializer().Deserialize<AuthRes>(RequestString);
             Request RQ = new Request();
             RQ.RequestSignatureEncryptedValue = SignatureEncrypted;
@@ -274,7 +274,7 @@ namespace TORRELIA
             string json = JsonConvert.SerializeObject(RQ);
 
             string ResponseString = string.Empty;
-            Obj.callApi1(uII, json, ref ResponseString);
+            Obj.callApi(uII, json, ref ResponseString);
 
             Response Res11 = new Response();
             Res11 = new JavaScriptSerializer().Deserialize<Response>(ResponseString);

@@ -7,7 +7,7 @@ namespace TORRELIA
 {
     public class APIRequest
     {
-        public bool callApi1(String url, String requestXML, ref String responseXML)
+        public bool callApi(String url, String requestJson, ref String responseJson)
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             try
@@ -17,8 +17,7 @@ namespace TORRELIA
                 httpWReq.Proxy = null;
                 httpWReq.ProtocolVersion = HttpVersion.Version11;
                 httpWReq.ContentType = "application/json";
-                String strData = requestXML;
-                httpWReq.ContentLength = System.Text.Encoding.UTF8.GetBytes(strData).Length;
+                httpWReq.ContentLength = System.Text.Encoding.UTF8.GetBytes(requestJson).Length;
                 httpWReq.Timeout = 300000;
                 using (var stream = httpWReq.GetRequestStream())
                 {
@@ -27,16 +26,15 @@ namespace TORRELIA
                         return false;
                     }
 
-                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(strData);
+                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(requestJson);
                     stream.Write(bytes, 0, bytes.Length);
                 }
         
-                using (var response = (HttpWebResponse)httpWReq.GetResponse())
+                using (var response = httpWReq.GetResponse())
                 {
                     using (var streamReader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                     {
-                        string responseText = streamReader.ReadToEnd();
-                        responseXML = responseText;
+                        responseJson = streamReader.ReadToEnd();
                     }
                 }
                 return true;
@@ -47,25 +45,24 @@ namespace TORRELIA
                 {
                     using (var errorStreamReader = new StreamReader(ex.Response.GetResponseStream(), Encoding.UTF8))
                     {
-                        string errorResponseText = errorStreamReader.ReadToEnd();
-                        responseXML = errorResponseText;
+                        responseJson = errorStreamReader.ReadToEnd();
                     }
                 }
                 else
                 {
-                    responseXML = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
+                    responseJson = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                 }
                 return false;
             }
             catch (Exception ex)
             {
-                responseXML = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
+                responseJson = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                 return false;
 
             }
         }
 
-        public bool callApi2(string url, ref string responseXML)
+        public bool callOAuthApi(string url, ref string responseJson)
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             try
@@ -92,12 +89,11 @@ namespace TORRELIA
                     stream.Write(bytes, 0, bytes.Length);
                 }
           
-                using (var response = (HttpWebResponse)httpWReq.GetResponse())
+                using (var response = httpWReq.GetResponse())
                 {
                     using (var streamReader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                     { 
-                        string responseText = streamReader.ReadToEnd();
-                        responseXML = responseText;
+                        responseJson = streamReader.ReadToEnd();
                     }
                 }
                 return true;
@@ -109,19 +105,18 @@ namespace TORRELIA
                 {
                     using (var errorStreamReader = new StreamReader(ex.Response.GetResponseStream(), System.Text.Encoding.UTF8))
                     { 
-                        string errorResponseText = errorStreamReader.ReadToEnd();
-                        responseXML = errorResponseText;
+                        responseJson = errorStreamReader.ReadToEnd();
                     }
                 }
                 else
                 {
-                    responseXML = ex.Message;
+                    responseJson = ex.Message;
                 }
                 return false;
             }
             catch (Exception ex)
             {
-                responseXML = ex.Message;
+                responseJson = ex.Message;
                 return false;
             }
 
