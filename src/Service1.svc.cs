@@ -19,11 +19,11 @@ namespace TORRELIA
         public Message OTPGeneration(OTPGenerationReq Req1)
         {
             #region Code When Encrption Happen
-            string uII = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_OTPGenBackend";
-            string MSHDFC = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
+            string apiUrl = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_OTPGenBackend";
+            string oauthUrl = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
 
 
-            APIRequest Obj = new APIRequest();
+            APIRequest apiRequest = new APIRequest();
             string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
             // Step 1: Serialize the request body
             string RequestBody = new JavaScriptSerializer().Serialize(Req1);
@@ -34,10 +34,10 @@ namespace TORRELIA
             string generatedKey = EncyptionHelper.GenerateRandomString(32);
             string generatedIV = EncyptionHelper.GenerateRandomIV(16);
 
-            string EncirptedString = generatedIV + jwsToken;
+            string payloadToEncrypt = generatedIV + jwsToken;
 
             // Step 4: Encrypt the payload with the generated key
-            string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, EncirptedString);
+            string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, payloadToEncrypt);
             //======================================Encrypt with publick key======================================
             string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
@@ -46,35 +46,34 @@ namespace TORRELIA
 
             string uniqueID = $"{dateTime}{guid}"; // Concatenate date and UUID without underscore
 
-            string RequestString = string.Empty;
+            string oauthResponseJson = string.Empty;
             string SymetricEncryptedValue = AsymmetricEncryptionHelper.EncryptSymmetricKeyWithPublicKey(generatedKey, publicKeyPEM);
-            Obj.callOAuthApi(MSHDFC, ref RequestString);
-            AuthRes Access_Token = new JavaScriptSerializer().Deserialize<AuthRes>(RequestString);
+            apiRequest.callOAuthApi(oauthUrl, ref oauthResponseJson);
+            AuthRes oauthResponse = new JavaScriptSerializer().Deserialize<AuthRes>(oauthResponseJson);
             Request RQ = new Request();
             RQ.RequestSignatureEncryptedValue = SignatureEncrypted;
             RQ.SymmetricKeyEncryptedValue = SymetricEncryptedValue;
             RQ.Scope = "ALNOREX";
             RQ.TransactionId = uniqueID;
-            RQ.OAuthTokenValue = Access_Token.access_token;
+            RQ.OAuthTokenValue = oauthResponse.access_token;
             string json = new JavaScriptSerializer().Serialize(RQ);
 
 
             string ResponseString = string.Empty;
-            Obj.callApi(uII, json, ref ResponseString);
+            apiRequest.callApi(apiUrl, json, ref ResponseString);
 
-            Response Res11 = new Response();
-            Res11 = new JavaScriptSerializer().Deserialize<Response>(ResponseString);
+            Response gatewayResponse = new JavaScriptSerializer().Deserialize<Response>(ResponseString);
 
             #endregion
 
             #region Code For Descrption
-            if (Res11.Status == "SUCCESS")
+            if (gatewayResponse.Status == "SUCCESS")
             {
-                string enckeyGenByAlnorex = Res11.GWSymmetricKeyEncryptedValue;
+                string enckeyGenByAlnorex = gatewayResponse.GWSymmetricKeyEncryptedValue;
                 string pass = ConfigurationManager.AppSettings["ClientCertificatePassword"];
                 string decryptedKey = DecryptionHelper.DecryptSymmetricKey(enckeyGenByAlnorex, pfxFilePath, pass);
 
-                string JWEString = Res11.ResponseSignatureEncryptedValue;
+                string JWEString = gatewayResponse.ResponseSignatureEncryptedValue;
                 string decryptedPayload = DecryptionHelper.DecryptResponseSignature(JWEString, decryptedKey);
 
                 string dec = string.Empty;
@@ -104,36 +103,33 @@ namespace TORRELIA
 
                 if (isSignatureVerified)
                 {
-                    string decodedJson = JWSVerifier.DecodeJWSPayload(encodedPayload);
-                    dec = decodedJson;
+                    dec = JWSVerifier.DecodeJWSPayload(encodedPayload);
                 }
                 else
                 {
                     dec = "Signature verification failed.";
                 }
-                Message mR = WebOperationContext.Current.CreateTextResponse(dec, "application/json; charset=utf-8", Encoding.UTF8);
-                return mR;
+                return WebOperationContext.Current.CreateTextResponse(dec, "application/json; charset=utf-8", Encoding.UTF8);
             }
             #endregion
 
             #region CODE FOR Error response
             OTPGenRes OTR = new OTPGenRes();
             OTR.responseString = new ResponseString1();
-            OTR.responseString.errorMsg = Res11.Status;
+            OTR.responseString.errorMsg = gatewayResponse.Status;
             string Errjson = new JavaScriptSerializer().Serialize(OTR);
-            Message Err1 = WebOperationContext.Current.CreateTextResponse(Errjson, "application/json; charset=utf-8", Encoding.UTF8);
-            return Err1;
+            return WebOperationContext.Current.CreateTextResponse(Errjson, "application/json; charset=utf-8", Encoding.UTF8);
             #endregion
 
         }
         public Message OTPValidation(OTPValidation Req1) 
         {
             #region Code When Encrption Happen
-            string uII = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_OTPValBackend";
-            string MSHDFC = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
+            string apiUrl = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_OTPValBackend";
+            string oauthUrl = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
 
 
-            APIRequest Obj = new APIRequest();
+            APIRequest apiRequest = new APIRequest();
             string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
             // Step 1: Serialize the request body
             string RequestBody = new JavaScriptSerializer().Serialize(Req1);
@@ -144,10 +140,10 @@ namespace TORRELIA
             string generatedKey = EncyptionHelper.GenerateRandomString(32);
             string generatedIV = EncyptionHelper.GenerateRandomIV(16);
 
-            string EncirptedString = generatedIV + jwsToken;
+            string payloadToEncrypt = generatedIV + jwsToken;
 
             // Step 4: Encrypt the payload with the generated key
-            string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, EncirptedString);
+            string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, payloadToEncrypt);
             //======================================Encrypt with publick key======================================
             string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
@@ -156,35 +152,34 @@ namespace TORRELIA
 
             string uniqueID = $"{dateTime}{guid}"; // Concatenate date and UUID without underscore
 
-            string RequestString = string.Empty;
+            string oauthResponseJson = string.Empty;
             string SymetricEncryptedValue = AsymmetricEncryptionHelper.EncryptSymmetricKeyWithPublicKey(generatedKey, publicKeyPEM);
-            Obj.callOAuthApi(MSHDFC, ref RequestString);
-            AuthRes Access_Token = new JavaScriptSerializer().Deserialize<AuthRes>(RequestString);
+            apiRequest.callOAuthApi(oauthUrl, ref oauthResponseJson);
+            AuthRes oauthResponse = new JavaScriptSerializer().Deserialize<AuthRes>(oauthResponseJson);
             Request RQ = new Request();
             RQ.RequestSignatureEncryptedValue = SignatureEncrypted;
             RQ.SymmetricKeyEncryptedValue = SymetricEncryptedValue;
             RQ.Scope = "ALNOREX";
             RQ.TransactionId = uniqueID;
-            RQ.OAuthTokenValue = Access_Token.access_token;
+            RQ.OAuthTokenValue = oauthResponse.access_token;
             string json = new JavaScriptSerializer().Serialize(RQ);
 
 
             string ResponseString = string.Empty;
-            Obj.callApi(uII, json, ref ResponseString);
+            apiRequest.callApi(apiUrl, json, ref ResponseString);
 
-            Response Res11 = new Response();
-            Res11 = JsonConvert.DeserializeObject<Response>(ResponseString);
+            Response gatewayResponse = JsonConvert.DeserializeObject<Response>(ResponseString);
             #endregion
-            if (Res11.Status != "SUCCESS")
+            if (gatewayResponse.Status != "SUCCESS")
             {
-                return WebOperationContext.Current.CreateTextResponse(new JavaScriptSerializer().Serialize(new OTPGenRes { responseString = new ResponseString1 { errorMsg = Res11.Status } }), "application/json; charset=utf-8", Encoding.UTF8);
+                return WebOperationContext.Current.CreateTextResponse(new JavaScriptSerializer().Serialize(new OTPGenRes { responseString = new ResponseString1 { errorMsg = gatewayResponse.Status } }), "application/json; charset=utf-8", Encoding.UTF8);
             }
 
-                string enckeyGenByAlnorex = Res11.GWSymmetricKeyEncryptedValue;
+                string enckeyGenByAlnorex = gatewayResponse.GWSymmetricKeyEncryptedValue;
                 string pass = ConfigurationManager.AppSettings["ClientCertificatePassword"];
                 string decryptedKey = DecryptionHelper.DecryptSymmetricKey(enckeyGenByAlnorex, pfxFilePath, pass);
 
-                string JWEString = Res11.ResponseSignatureEncryptedValue;
+                string JWEString = gatewayResponse.ResponseSignatureEncryptedValue;
                 string decryptedPayload = DecryptionHelper.DecryptResponseSignature(JWEString, decryptedKey);
 
                 string dec = string.Empty;
@@ -210,8 +205,7 @@ namespace TORRELIA
 
                 if (isSignatureVerified)
                 {
-                    string decodedJson = JWSVerifier.DecodeJWSPayload(encodedPayload);
-                    dec = decodedJson;
+                    dec = JWSVerifier.DecodeJWSPayload(encodedPayload);
                 }
                 else
                 {
@@ -219,28 +213,25 @@ namespace TORRELIA
                     return WebOperationContext.Current.CreateTextResponse(dec, "application/json; charset=utf-8", Encoding.UTF8);
                 }
                 ValidationRes deSerializedJSON = new JavaScriptSerializer().Deserialize<ValidationRes>(dec);
-                deSerializedJSON.jwtToken = Res11.Idtokenjwt;
+                deSerializedJSON.jwtToken = gatewayResponse.Idtokenjwt;
                 string newJson = new JavaScriptSerializer().Serialize(deSerializedJSON);
 
-                Message mR = WebOperationContext.Current.CreateTextResponse(newJson, "application/json; charset=utf-8", Encoding.UTF8);
-                return mR;
+                return WebOperationContext.Current.CreateTextResponse(newJson, "application/json; charset=utf-8", Encoding.UTF8);
         }
         public Message FetchCustomerdetails(Customerinfo Req1)
         {
             #region Code When Encrption Happen
-            string uII = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_CustomerInfoBackend";
-            string MSHDFC = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
+            string apiUrl = ConfigurationManager.AppSettings["GatewayUrl"] + "/torrelia_CustomerInfoBackend";
+            string oauthUrl = ConfigurationManager.AppSettings["GatewayUrl"] + "/Oauth";
 
-            APIRequest Obj = new APIRequest();
+            APIRequest apiRequest = new APIRequest();
 
-            CIFHDFC HDFCCIFNO = new CIFHDFC();
-            AccountServiceRequest HDFCCUSTINFO = new AccountServiceRequest();
-            HDFCCUSTINFO = Req1.AccountServiceRequest;
-            HDFCCIFNO.AccountServiceRequest = HDFCCUSTINFO;
+            CIFHDFC cifRequest = new CIFHDFC();
+            cifRequest.AccountServiceRequest = Req1.AccountServiceRequest;
             
             string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
             // Step 1: Serialize the request body
-            string RequestBody = new JavaScriptSerializer().Serialize(HDFCCIFNO);
+            string RequestBody = new JavaScriptSerializer().Serialize(cifRequest);
 
             // Step 2: Generate JWS
             string jwsToken = JWSGenerator.GenerateJWS(RequestBody, pfxFilePath);
@@ -248,10 +239,10 @@ namespace TORRELIA
             string generatedKey = EncyptionHelper.GenerateRandomString(32);
             string generatedIV = EncyptionHelper.GenerateRandomIV(16);
 
-            string EncirptedString = generatedIV + jwsToken;
+            string payloadToEncrypt = generatedIV + jwsToken;
 
             // Step 4: Encrypt the payload with the generated key
-            string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, EncirptedString);
+            string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, payloadToEncrypt);
             //======================================Encrypt with publick key======================================
             string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
 
@@ -260,36 +251,35 @@ namespace TORRELIA
 
             string uniqueID = $"{dateTime}{guid}"; // Concatenate date and UUID without underscore
 
-            string RequestString = string.Empty;
+            string oauthResponseJson = string.Empty;
             string SymetricEncryptedValue = AsymmetricEncryptionHelper.EncryptSymmetricKeyWithPublicKey(generatedKey, publicKeyPEM);
-            Obj.callOAuthApi(MSHDFC, ref RequestString);
-            AuthRes Access_Token = new JavaScriptSerializer().Deserialize<AuthRes>(RequestString);
+            apiRequest.callOAuthApi(oauthUrl, ref oauthResponseJson);
+            AuthRes oauthResponse = new JavaScriptSerializer().Deserialize<AuthRes>(oauthResponseJson);
             Request RQ = new Request();
             RQ.RequestSignatureEncryptedValue = SignatureEncrypted;
             RQ.SymmetricKeyEncryptedValue = SymetricEncryptedValue;
             RQ.Scope = "ALNOREX";
             RQ.TransactionId = uniqueID;
-            RQ.OAuthTokenValue = Access_Token.access_token;
+            RQ.OAuthTokenValue = oauthResponse.access_token;
             RQ.Idtokenjwt = Req1.jwtToken;
             string json = JsonConvert.SerializeObject(RQ);
 
             string ResponseString = string.Empty;
-            Obj.callApi(uII, json, ref ResponseString);
+            apiRequest.callApi(apiUrl, json, ref ResponseString);
 
-            Response Res11 = new Response();
-            Res11 = new JavaScriptSerializer().Deserialize<Response>(ResponseString);
+            Response gatewayResponse = new JavaScriptSerializer().Deserialize<Response>(ResponseString);
             #endregion
 
             #region Code For Descrption
-            if (Res11.Status != "SUCCESS")
+            if (gatewayResponse.Status != "SUCCESS")
             {
-                return WebOperationContext.Current.CreateTextResponse(new JavaScriptSerializer().Serialize(new OTPGenRes { responseString = new ResponseString1 { errorMsg = Res11.Status } }), "application/json; charset=utf-8", Encoding.UTF8);
+                return WebOperationContext.Current.CreateTextResponse(new JavaScriptSerializer().Serialize(new OTPGenRes { responseString = new ResponseString1 { errorMsg = gatewayResponse.Status } }), "application/json; charset=utf-8", Encoding.UTF8);
             }
-            string enckeyGenByAlnorex = Res11.GWSymmetricKeyEncryptedValue;
+            string enckeyGenByAlnorex = gatewayResponse.GWSymmetricKeyEncryptedValue;
             string pass = ConfigurationManager.AppSettings["ClientCertificatePassword"];
             string decryptedKey = DecryptionHelper.DecryptSymmetricKey(enckeyGenByAlnorex, pfxFilePath, pass);
 
-            string JWEString = Res11.ResponseSignatureEncryptedValue;
+            string JWEString = gatewayResponse.ResponseSignatureEncryptedValue;
             string decryptedPayload = DecryptionHelper.DecryptResponseSignature(JWEString, decryptedKey);
 
             string dec = string.Empty;
@@ -318,15 +308,13 @@ namespace TORRELIA
 
             if (isSignatureVerified)
             {
-                string decodedJson = JWSVerifier.DecodeJWSPayload(encodedPayload);
-                dec = decodedJson;
+                dec = JWSVerifier.DecodeJWSPayload(encodedPayload);
             }
             else
             {
                 dec = "Signature verification failed.";
             }
-            Message mR = WebOperationContext.Current.CreateTextResponse(dec, "application/json; charset=utf-8", Encoding.UTF8);
-            return mR;
+            return WebOperationContext.Current.CreateTextResponse(dec, "application/json; charset=utf-8", Encoding.UTF8);
             #endregion
         }
 
