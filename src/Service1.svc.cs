@@ -25,10 +25,10 @@ namespace TORRELIA
 
             APIRequest apiRequest = new APIRequest();
             string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
-            // Step 1: Serialize the request body
+            // Serialize the request body
             string RequestBody = new JavaScriptSerializer().Serialize(Req1);
 
-            // Step 2: Generate JWS
+            // Generate JWS
             string jwsToken = JWSGenerator.GenerateJWS(RequestBody, pfxFilePath);
 
             string generatedKey = EncyptionHelper.GenerateRandomString(32);
@@ -36,7 +36,7 @@ namespace TORRELIA
 
             string payloadToEncrypt = generatedIV + jwsToken;
 
-            // Step 4: Encrypt the payload with the generated key
+            // Encrypt the payload with the generated key
             string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, payloadToEncrypt);
             //======================================Encrypt with publick key======================================
             string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
@@ -131,10 +131,10 @@ namespace TORRELIA
 
             APIRequest apiRequest = new APIRequest();
             string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
-            // Step 1: Serialize the request body
+            // Serialize the request body
             string RequestBody = new JavaScriptSerializer().Serialize(Req1);
 
-            // Step 2: Generate JWS
+            // Generate JWS
             string jwsToken = JWSGenerator.GenerateJWS(RequestBody, pfxFilePath);
 
             string generatedKey = EncyptionHelper.GenerateRandomString(32);
@@ -142,7 +142,7 @@ namespace TORRELIA
 
             string payloadToEncrypt = generatedIV + jwsToken;
 
-            // Step 4: Encrypt the payload with the generated key
+            // Encrypt the payload with the generated key
             string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, payloadToEncrypt);
             //======================================Encrypt with publick key======================================
             string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);
@@ -230,10 +230,10 @@ namespace TORRELIA
             cifRequest.AccountServiceRequest = Req1.AccountServiceRequest;
             
             string pfxFilePath = ConfigurationManager.AppSettings["ClientCertificatePath"];
-            // Step 1: Serialize the request body
+            // Serialize the request body
             string RequestBody = new JavaScriptSerializer().Serialize(cifRequest);
 
-            // Step 2: Generate JWS
+            // Generate JWS
             string jwsToken = JWSGenerator.GenerateJWS(RequestBody, pfxFilePath);
 
             string generatedKey = EncyptionHelper.GenerateRandomString(32);
@@ -241,7 +241,7 @@ namespace TORRELIA
 
             string payloadToEncrypt = generatedIV + jwsToken;
 
-            // Step 4: Encrypt the payload with the generated key
+            // Encrypt the payload with the generated key
             string SignatureEncrypted = EncyptionHelper.EncryptWithAES(generatedKey, generatedIV, payloadToEncrypt);
             //======================================Encrypt with publick key======================================
             string publicKeyPEM = File.ReadAllText(ConfigurationManager.AppSettings["GatewayPublicKeyPath"]);

@@ -34,7 +34,7 @@ namespace TORRELIA
         public static string DecryptResponseSignature(string ResponseSignatureEncryptedValue, string symmetricKeyres)
         {
             byte[] cipherText = Convert.FromBase64String(ResponseSignatureEncryptedValue);
-            // 2. Convert ASCII symmetric key to byte array (UTF-8)
+            // Convert ASCII symmetric key to byte array (UTF-8)
             byte[] aesKey = System.Text.Encoding.UTF8.GetBytes(symmetricKeyres);
 
             using (Aes aesAlg = Aes.Create())

@@ -11,20 +11,20 @@ namespace TORRELIA
     {
         public static bool VerifyJWSSignature(string header, string payload, string signature, string publicKey)
         {
-            // 1️⃣ Concatenate header and payload (with a dot separator)
+            // Concatenate header and payload (with a dot separator)
             string signingInput = header + "." + payload;
             byte[] messageBytes = System.Text.Encoding.UTF8.GetBytes(signingInput);
 
-            // 2️⃣ Decode Base64 URL-encoded signature
+            // Decode Base64 URL-encoded signature
             byte[] signatureBytes = Base64UrlDecode(signature);
 
 
-            // 3️⃣ Load Public Key (Assumed to be in PEM format)
+            // Load Public Key (Assumed to be in PEM format)
             var pemReader = new PemReader(new StringReader(publicKey));
             var rsaKeyParameters = (RsaKeyParameters)pemReader.ReadObject();
             var rsaParameters = DotNetUtilities.ToRSAParameters(rsaKeyParameters);
 
-            // 4️⃣ Verify Signature using RSA-SHA256
+            // Verify Signature using RSA-SHA256
             using (var rsa = RSA.Create())
             {
                 rsa.ImportParameters(rsaParameters);
