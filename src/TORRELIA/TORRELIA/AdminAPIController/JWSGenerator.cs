@@ -49,9 +49,6 @@ namespace TORRELIA
             {
                 var data = Encoding.UTF8.GetBytes(message);
                 var signature = rsa.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-
-                // Encode to Base64
-                string base64Sig = Convert.ToBase64String(signature);
             }
 
 
