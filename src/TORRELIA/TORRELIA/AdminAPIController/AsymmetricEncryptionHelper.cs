@@ -55,7 +55,7 @@ namespace TORRELIA
             }
         }
 
-        public static string EncryptSymmetricKeyWithPublicKey1(string symmetricKey, string publicKeyText)
+        public static string EncryptSymmetricKeyWithPublicKeyOaep(string symmetricKey, string publicKeyText)
         {
             // Strip PEM headers and footers
             string pemContent = publicKeyText
