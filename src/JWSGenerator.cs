@@ -42,17 +42,6 @@ namespace TORRELIA
             X509Certificate2 certificate = new X509Certificate2(privateKeyPath, ConfigurationManager.AppSettings["ClientCertificatePassword"],
                 X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
 
-         
-
-            // Sign the message with SHA256
-            using (RSA rsa = certificate.GetRSAPrivateKey())
-            {
-                var data = Encoding.UTF8.GetBytes(message);
-                var signature = rsa.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            }
-
-
-
 
             // Extract RSA private key
             RSACryptoServiceProvider rsaProv = certificate.PrivateKey as RSACryptoServiceProvider;
